@@ -13,6 +13,7 @@ using System.Linq;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 using System.Xml.Serialization;
 using System.Windows;
 using WELNEVEL.SystemEx;
@@ -344,7 +345,7 @@ namespace WELNEVEL.NAVIS.NavisDb
         /// <returns></returns>
         private String GetCustomName()
         {
-            return string.IsNullOrEmpty(RouteNameValue) ? LT.Localise("c_route") + " " + RouteId : RouteNameValue;
+            return string.IsNullOrEmpty(RouteNameValue) ? TH.Localise("c_route") + " " + RouteId : RouteNameValue;
         }
 
         /// <summary>

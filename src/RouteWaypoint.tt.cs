@@ -12,6 +12,7 @@ using System;
 using System.Linq;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 using System.Xml.Serialization;
 using WELNEVEL.SystemEx;
 

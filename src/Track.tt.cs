@@ -11,6 +11,7 @@ Last Generated on: 08/28/2017 11:54:01 PM
 using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
+using System.ComponentModel.DataAnnotations.Schema;
 using System.Xml.Serialization;
 using WELNEVEL.SystemEx;
 namespace WELNEVEL.NAVIS.NavisDb

@@ -202,7 +202,7 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
             // This skips routes already marked Deleted, so a second call does not remove the same
             // entities again. The lists are copied first because removal alters RouteWaypoints
             // during enumeration.
-            if (entry != null && entry.State != System.Data.EntityState.Deleted)
+            if (entry != null && entry.State != System.Data.Entity.EntityState.Deleted)
             {
                 Context.Routes.Remove(route);
                 nonSharedWpts.ForEach(wpt => Context.Waypoints.Remove(wpt));
@@ -532,7 +532,7 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
             if (wpt != null)
             {
                 var entry = Context.Entry(wpt);
-                if (entry != null && entry.State != System.Data.EntityState.Deleted)
+                if (entry != null && entry.State != System.Data.Entity.EntityState.Deleted)
                 {
                     Context.Waypoints.Remove(wpt);
                 }
