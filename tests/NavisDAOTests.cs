@@ -8,12 +8,12 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
 {
     public class NavisDAOTests
     {
-        private static string Unique(string name)
+        internal static string Unique(string name)
         {
             return name + "-" + Guid.NewGuid().ToString("N").Substring(0, 8);
         }
 
-        private static Waypoint Wpt(string name, double x, double y = 50.0, bool shared = false)
+        internal static Waypoint Wpt(string name, double x, double y = 50.0, bool shared = false)
         {
             return new Waypoint { Name = name, X = x, Y = y, IsShared = shared, SRS = 4326 };
         }
@@ -21,7 +21,7 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
         /// <summary>
         /// Creates and stores a route of the given waypoints; returns its id.
         /// </summary>
-        private static int StoreRoute(string name, params Waypoint[] waypoints)
+        internal static int StoreRoute(string name, params Waypoint[] waypoints)
         {
             using (var dao = new NavisDAO())
             {
@@ -32,7 +32,7 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
             }
         }
 
-        private static string[] Names(Route route)
+        internal static string[] Names(Route route)
         {
             return route.Waypoints.Select(w => w.Name).ToArray();
         }
