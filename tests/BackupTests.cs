@@ -61,7 +61,7 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
             Assert.Contains(DbEntry, Entries(zip));
             Assert.Contains(DbEntry, Entries(automatic));
             Assert.Equal(Path.Combine(Environment.GetEnvironmentVariable("APPLICATION_USERLOCAL_DIRECTORY"), "backups"), Path.GetDirectoryName(automatic));
-            Assert.StartsWith("backup_ ", NavisDbBackup.NavisBackupFilenameGenerator());
+            Assert.Matches(@"^backup_ \S+\.zip$", Path.GetFileName(automatic));
         }
 
         [Fact]

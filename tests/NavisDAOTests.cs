@@ -208,6 +208,13 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
                 string unique;
                 Assert.True(dao.CheckWaypointNameExists(tag + " private", -1, out unique));
                 Assert.Equal(tag + " (2)", dao.GetWaypointUniqueName(tag));
+                dao.DeleteWaypointById(noname.WaypointId);
+                dao.RemoveWaypoint(dao.FindWaypointByName(tag + " private"));
+            }
+            using (var dao = new NavisDAO())
+            {
+                Assert.DoesNotContain(dao.GetNonameWaypoints(), w => w.Description == tag);
+                Assert.False(dao.WaypointNameExists(tag + " private"));
             }
         }
 

@@ -34,7 +34,7 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
 
     public string AutomaticBackupFile()
     {
-      string outputFile = Path.Combine(GetNavisBackupsPath(), "backup_ " + NavisBackupFilenameGenerator() + ".zip");
+      string outputFile = Path.Combine(GetNavisBackupsPath(), NavisBackupFilenameGenerator() + ".zip");
       CreateBackupFile(GetNavisDbPath(), GetNavisTracksPath(), outputFile);
       return outputFile;
     }
