@@ -18,13 +18,13 @@ namespace WELNEVEL.SystemEx
   {
     private const double EARTH_RADIUS = 6371000.0;
 
-    public double X { get; private set; }
-    public double Y { get; private set; }
+    private readonly double _x;
+    private readonly double _y;
 
     public Coordinate(double x, double y)
     {
-      X = x;
-      Y = y;
+      _x = x;
+      _y = y;
     }
 
     /// <summary>
@@ -32,9 +32,9 @@ namespace WELNEVEL.SystemEx
     /// </summary>
     public double Distance(Coordinate other)
     {
-      double dLat = ToRad(other.Y - Y);
-      double dLon = ToRad(other.X - X);
-      double a = Math.Pow(Math.Sin(dLat / 2), 2) + Math.Cos(ToRad(Y)) * Math.Cos(ToRad(other.Y)) * Math.Pow(Math.Sin(dLon / 2), 2);
+      double dLat = ToRad(other._y - _y);
+      double dLon = ToRad(other._x - _x);
+      double a = Math.Pow(Math.Sin(dLat / 2), 2) + Math.Cos(ToRad(_y)) * Math.Cos(ToRad(other._y)) * Math.Pow(Math.Sin(dLon / 2), 2);
       return 2 * EARTH_RADIUS * Math.Asin(Math.Min(1.0, Math.Sqrt(a)));
     }
 
@@ -43,7 +43,7 @@ namespace WELNEVEL.SystemEx
     /// </summary>
     public double Bearing(Coordinate other)
     {
-      double lat1 = ToRad(Y), lat2 = ToRad(other.Y), dLon = ToRad(other.X - X);
+      double lat1 = ToRad(_y), lat2 = ToRad(other._y), dLon = ToRad(other._x - _x);
       double y = Math.Sin(dLon) * Math.Cos(lat2);
       double x = Math.Cos(lat1) * Math.Sin(lat2) - Math.Sin(lat1) * Math.Cos(lat2) * Math.Cos(dLon);
       return (Math.Atan2(y, x) * 180.0 / Math.PI + 360.0) % 360.0;
