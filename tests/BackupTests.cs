@@ -99,16 +99,25 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
         [Fact]
         public void BackupOfAnotherModelIsRolledBack()
         {
-            string kept = Unique("Kept");
+            string kept = Unique("Kept"), later = Unique("Later");
             StoreRoute(kept, Wpt("A", 14.0));
-            string zip = Path.Combine(Path.GetTempPath(), Unique("foreign") + ".zip");
-            new NavisDbBackup().CreateDbBackup(zip);
+            string good = Path.Combine(Path.GetTempPath(), Unique("good") + ".zip"), zip = good.Replace("good", "foreign");
+            new NavisDbBackup().CreateDbBackup(good);
+            File.Copy(good, zip);
             RenameInStoredModel(zip, "TrackNotes", "TrackRemarks");
-            StoreRoute(Unique("Later"), Wpt("A", 14.0));
+
+            Assert.Equal(TH.Localise(TH.M_NOT_COMPTIBLE_MODEL), Restore(zip, false));
+            using (var dao = new NavisDAO())
+            {
+                Assert.False(dao.Context.Database.CompatibleWithModel(true));
+            }
+            Restore(good, false);
+            StoreRoute(later, Wpt("A", 14.0));
 
             Assert.Equal(TH.Localise(TH.M_NOT_COMPTIBLE_MODEL_RESTORE), Restore(zip, true));
 
             Assert.True(RouteExists(kept));
+            Assert.True(RouteExists(later));
             using (var dao = new NavisDAO())
             {
                 Assert.True(dao.Context.Database.CompatibleWithModel(true));
