@@ -9,10 +9,9 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
 {
     public class ImpExpTests
     {
-        private static Route[] StoredRoutes(out string[] names)
+        private static Route[] StoredRoutes()
         {
             string a = Unique("Export"), b = Unique("Export");
-            names = new[] { a, b };
             int first = StoreRoute(a, Wpt("A1", 14.0), Wpt("A2", 15.0, 51.0), Wpt("A3", 16.0));
             int second = StoreRoute(b, Wpt("B1", -3.5, 40.25), Wpt("B2", -3.0, 40.5));
             var dao = new NavisDAO();
@@ -31,17 +30,16 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
         public void RoutesGoToGpxAndBackAndTheCallbackChoosesWhatIsSaved()
         {
             string file = Path.GetTempFileName();
-            string[] names;
-            Route[] routes = StoredRoutes(out names);
+            Route[] routes = StoredRoutes();
             NavisDbImpExp.ExportRoutesToGpx(routes, file);
 
-            var imported = NavisDbImpExp.ImportRoutesFromGpx(file, (dao, route) => route.Name != names[1]).ToArray();
+            var imported = NavisDbImpExp.ImportRoutesFromGpx(file, (dao, route) => route.Name != routes[1].Name).ToArray();
 
             AssertSameRoutes(routes.Take(1).ToArray(), imported);
             using (var dao = new NavisDAO())
             {
-                Assert.Equal(2, dao.GetRoutesByName(names[0]).Count());
-                Assert.Single(dao.GetRoutesByName(names[1]));
+                Assert.Equal(2, dao.GetRoutesByName(routes[0].Name).Count());
+                Assert.Single(dao.GetRoutesByName(routes[1].Name));
                 AssertSameRoutes(routes.Take(1).ToArray(), new[] { dao.FindRouteById(imported[0].RouteId) });
             }
         }
@@ -50,8 +48,7 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
         public void RoutesGoToTxtAndBackAndAWaypointBeforeAnyRouteNameIsRejected()
         {
             string file = Path.GetTempFileName();
-            string[] names;
-            Route[] routes = StoredRoutes(out names);
+            Route[] routes = StoredRoutes();
             NavisDbImpExp.ExportRoutesToTxt(routes, file);
 
             AssertSameRoutes(routes, NavisDbImpExp.ImportRoutesFromTxt(file, 4326).ToArray());
