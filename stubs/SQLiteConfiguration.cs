@@ -54,7 +54,8 @@ namespace NavisDb.Stubs
 
   /// <summary>
   /// CHARINDEX(needle, haystack), which the provider emits for StartsWith, Contains and IndexOf:
-  /// 1-based position, 0 when absent, NULL when either argument is NULL.
+  /// 1-based position, 0 when absent, NULL when either argument is NULL. The needle is found ignoring
+  /// case, as SQL Server Compact's default collation does.
   /// </summary>
   [SQLiteFunction(Name = "CHARINDEX", Arguments = 2, FuncType = FunctionType.Scalar)]
   public class CharIndexFunction : SQLiteFunction
@@ -62,7 +63,7 @@ namespace NavisDb.Stubs
     public override object Invoke(object[] args)
     {
       if (args[0] is DBNull || args[1] is DBNull || args[0] == null || args[1] == null) return null;
-      return Convert.ToString(args[1]).IndexOf(Convert.ToString(args[0]), StringComparison.Ordinal) + 1;
+      return Convert.ToString(args[1]).IndexOf(Convert.ToString(args[0]), StringComparison.OrdinalIgnoreCase) + 1;
     }
   }
 }

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Data.Common;
 using System.Data.Entity.Core.Common;
 using System.Data.Entity.Core.Common.CommandTrees;
+using System.Data.Entity.Core.Metadata.Edm;
 using System.Data.Entity.Migrations.Model;
 using System.Data.Entity.Migrations.Sql;
 using System.Globalization;
@@ -75,7 +76,9 @@ namespace NavisDb.Stubs
       // An identity key is SQLite's rowid alias, which must be declared INTEGER PRIMARY KEY.
       string type = column.IsIdentity ? "INTEGER PRIMARY KEY AUTOINCREMENT"
         : column.StoreType ?? ProviderManifest.GetStoreType(column.TypeUsage).EdmType.Name;
-      return Quote(column.Name) + " " + type + (column.IsNullable == false ? " NOT NULL" : "");
+      // Text compares without regard to case, as in SQL Server Compact's default collation.
+      return Quote(column.Name) + " " + type + (column.Type == PrimitiveTypeKind.String ? " COLLATE NOCASE" : "")
+        + (column.IsNullable == false ? " NOT NULL" : "");
     }
 
     /// <summary>

@@ -197,10 +197,15 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
             using (var dao = new NavisDAO())
             {
                 Assert.Equal(new[] { tag + " harbour" }, dao.GetPois().Select(w => w.Name).Where(n => n.StartsWith(tag)));
-                Assert.Equal(new[] { tag + " harbour" }, dao.GetSharedWaypointsByName(tag).Select(w => w.Name));
-                Assert.Equal(new[] { tag + " harbour" }, dao.GetSharedWaypointsByNameOrDescription(tag, false).Select(w => w.Name));
-                Assert.Equal(new[] { "Lighthouse", tag + " harbour" },
-                    dao.GetSharedWaypointsByNameOrDescription(tag, true).Select(w => w.Name).OrderBy(n => n));
+                // text compares without regard to case, as in SQL Server Compact
+                foreach (string asked in new[] { tag, tag.ToLowerInvariant() })
+                {
+                    Assert.Equal(new[] { tag + " harbour" }, dao.GetSharedWaypointsByName(asked).Select(w => w.Name));
+                    Assert.Equal(new[] { tag + " harbour" }, dao.GetSharedWaypointsByNameOrDescription(asked, false).Select(w => w.Name));
+                    Assert.Equal(new[] { "Lighthouse", tag + " harbour" },
+                        dao.GetSharedWaypointsByNameOrDescription(asked, true).Select(w => w.Name).OrderBy(n => n));
+                    Assert.Equal(tag + " private", dao.FindWaypointByName(asked + " PRIVATE").Name);
+                }
                 Waypoint noname = dao.GetNonameWaypoints().Single(w => w.Description == tag);
                 Assert.Equal("WPT " + noname.WaypointId, noname.Name);
                 Assert.Same(noname, dao.FindWaypointById(noname.WaypointId));
