@@ -147,6 +147,9 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
                 Route route = dao.FindRouteById(id);
                 Assert.Equal(new[] { "C", "X", "B", "A" }, Names(route));
                 Waypoint b = route.Waypoints.ElementAt(2);
+                // no row of b at index 0: the failure is passed on and no index moves
+                Assert.Throws<ArgumentNullException>(() => dao.RemoveWaypoint(route, b, 0));
+                Assert.Equal(new[] { "C", "X", "B", "A" }, Names(route));
                 dao.RemoveWaypoint(route, b, 2);
                 dao.AddWaypoint(route, Wpt("Y", 17.0));
                 AssertIndexesInOrder(route);
@@ -224,13 +227,14 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
         }
 
         [Fact]
-        public void SharedWaypointIsReplacedByCopiesOrDetachedFromItsRoutes()
+        public void SoftRemovalCopiesSharedWaypointsAndClosesTheGapOfOthers()
         {
-            string soft = Unique("Soft"), detached = Unique("Detached");
-            int id = StoreRoute(Unique("Holder"), Wpt("A", 14.0), Wpt(soft, 15.0, shared: true), Wpt(detached, 16.0, shared: true));
+            string own = Unique("Own"), soft = Unique("Soft"), detached = Unique("Detached");
+            int id = StoreRoute(Unique("Holder"), Wpt("A", 14.0), Wpt(own, 14.5), Wpt(soft, 15.0, shared: true), Wpt(detached, 16.0, shared: true));
 
             using (var dao = new NavisDAO())
             {
+                Assert.Empty(dao.RemoveWaypointSoft(dao.FindWaypointByName(own)));
                 var copies = dao.RemoveWaypointSoft(dao.FindWaypointByName(soft));
                 Assert.Equal(soft, copies.Single().Waypoint.Name);
                 dao.DetachWaypoint(dao.FindWaypointByName(detached));
@@ -241,6 +245,7 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
                 Assert.Equal(new[] { "A", soft }, Names(route));
                 AssertIndexesInOrder(route);
                 Assert.NotNull(dao.FindWaypointByName(detached));
+                Assert.Null(dao.FindWaypointByName(own));
                 Assert.Single(dao.GetWaypoints(), w => w.Name == soft);
             }
         }
@@ -259,7 +264,7 @@ namespace WELNEVEL.NAVIS.NavisDb.Tests
             }
             using (var dao = new NavisDAO())
             {
-                Assert.Null(dao.FindLastTrack());
+                Assert.Equal(name + " open", dao.FindLastTrack().Name);
                 Assert.Equal(from.AddDays(-3), dao.FindOldestTrackStartDate());
                 var found = dao.GetTracks(from, from.AddDays(10)).Select(t => t.Name).Where(n => n.StartsWith(name));
                 Assert.Equal(new[] { name + " in", name + " open" }, found);

@@ -26,8 +26,14 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
 
         public void Dispose(bool save)
         {
-            if (save) Context.SaveChanges();
-            Context.Dispose();
+            try
+            {
+                if (save) Context.SaveChanges();
+            }
+            finally
+            {
+                Context.Dispose();
+            }
         }
 
 
@@ -35,8 +41,14 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
         {
             // The parameterless Dispose, including through a using block, always saves pending
             // changes. Call Dispose(false) to discard them.
-            Context.SaveChanges();      // always save if not specified
-            Context.Dispose();
+            try
+            {
+                Context.SaveChanges();      // always save if not specified
+            }
+            finally
+            {
+                Context.Dispose();
+            }
         }
 
         public int SaveChanges()
@@ -109,13 +121,15 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
             foreach (var r in Context.Routes)
             {
                 // Counts every name with this prefix, including the name itself. Example: "A" and
-                // "A 2" existing gives "A (2)"; the result is not checked for uniqueness.
+                // "A 2" existing gives "A (2)"; while that name is taken, the number goes up.
                 if (r.Name.StartsWith(name))
                 {
                     ++counter;
                 }
             }
-            return string.Format("{0} ({1})", name, counter);
+            string uniqueName;
+            while (RouteNameExists(uniqueName = string.Format("{0} ({1})", name, counter))) ++counter;
+            return uniqueName;
         }
 
         /// <summary>
@@ -340,6 +354,7 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
                 catch (Exception ex)
                 {
                     logger.ErrorException(null, ex);
+                    throw;
                 }
 
                 // fix indexes of others waypoints
@@ -374,13 +389,13 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
             catch (Exception ex)
             {
                 logger.ErrorException(null, ex);
+                throw;
             }
 
             // fix indexes of others waypoints
             var fixWpts = route.RouteWaypoints.Where(rw => rw.Route == route && rw.IndexInRoute >= indexRemoved).OrderBy(rw => rw.IndexInRoute);
             // Same shift as in RemoveWaypoint. Example: removing index 0 from 0..2 turns 1,2 into
-            // 0,1. If the removal above threw, the row is still in the collection, so its own
-            // index is decremented too.
+            // 0,1. If the removal above throws, the exception is passed on and no index moves.
             fixWpts.ForEach(w => --w.IndexInRoute);
         }
 
@@ -449,7 +464,9 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
                     ++counter;
                 }
             }
-            return string.Format("{0} ({1})", name, counter);
+            string uniqueName;
+            while (WaypointNameExists(uniqueName = string.Format("{0} ({1})", name, counter))) ++counter;
+            return uniqueName;
         }
 
         public bool WaypointNameExists(string name)
@@ -564,8 +581,9 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
                 }
             }
 
-            // detach from routes = remove route waypoint row (db)
-            rWaypoints.ForEach(rwpt => RemoveRouteWaypoint(rwpt, false));
+            // detach from routes = remove route waypoint row (db); the copies of a shared waypoint
+            // take its indexes, otherwise the later waypoints move up
+            rWaypoints.ForEach(rwpt => RemoveRouteWaypoint(rwpt, !wpt.IsShared));
             // remove it from db
             Context.Waypoints.Remove(wpt);
 
@@ -637,9 +655,9 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
         /// </summary>
         public Track FindLastTrack()
         {
-            // This reads only tracks already loaded or added in this context, with no database
-            // query. The last one is in local order, not by date.
-            return Context.Tracks.Local.LastOrDefault();
+            // Tracks already loaded or added in this context come first: the last one is in local
+            // order, not by date. With none, the stored track with the highest id is read.
+            return Context.Tracks.Local.LastOrDefault() ?? Context.Tracks.OrderByDescending(t => t.TrackId).FirstOrDefault();
         }
 
         /// <summary>

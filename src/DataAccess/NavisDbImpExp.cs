@@ -8,6 +8,7 @@ using System.Globalization;
 using NLog;
 using System.Xml.Linq;
 using System.Xml;
+using System.Security;
 
 namespace WELNEVEL.NAVIS.NavisDb.DataAccess
 {
@@ -42,8 +43,8 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
         public static void ExportRoutesToGpx(IEnumerable<Route> routes, string fileName)
         {
             const string GPX_RTE_HEADER_TEMPLATE = "  <rte>\n    <name>{0}</name>\n    <desc>{1}</desc>\n    <src>{2}</src>";
-            // Values are put into the templates without XML escaping. A name or description that
-            // contains '<' or '&' produces a GPX file that XDocument.Load cannot read back.
+            // Values are XML-escaped before they go into the templates, so a name or description
+            // that contains '<' or '&' reads back unchanged.
             const string GPX_FILE_RTEPT_SIMPLE_TEMPLATE = "    <rtept lat=\"{0}\" lon=\"{1}\">\n      <name>{2}</name>\n      <desc>{3}</desc>\n    </rtept>";
             const string GPX_RTE_FOOTER = "  </rte>";
 
@@ -58,7 +59,7 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
                 routes.ForEach(route =>
                 {
                     sw.WriteLine(string.Format(GPX_RTE_HEADER_TEMPLATE,
-                            route.Name,
+                            SecurityElement.Escape(route.Name),
                             "",
                             "Navis"));
                     // GPX uses lat = Y and lon = X, so the two values are swapped relative to the
@@ -67,8 +68,8 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
                     route.Waypoints.ForEach(wpt => sw.WriteLine(string.Format(GPX_FILE_RTEPT_SIMPLE_TEMPLATE,
                                                                       wpt.Y.ToString(CultureInfo.InvariantCulture),
                                                                       wpt.X.ToString(CultureInfo.InvariantCulture),
-                                                                      wpt.Name,
-                                                                      wpt.Description)));
+                                                                      SecurityElement.Escape(wpt.Name),
+                                                                      SecurityElement.Escape(wpt.Description))));
 
                     sw.WriteLine(GPX_RTE_FOOTER);
                 });
@@ -130,9 +131,9 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
         public static IEnumerable<Route> ImportRoutesFromGpx(string fileName,
                                                              RouteImportCallBack routeImportCallBack = null)
         {
-            // Routes are keyed by name. A second route with the same name, including two unnamed
-            // routes sharing "", makes Add throw ArgumentException.
-            var importedRoutes = new Dictionary<string, List<Waypoint>>(); // Key = Route Name, Value = list of waypoints
+            // Routes are kept in file order with their names. Two routes may share a name, including
+            // two unnamed routes sharing "".
+            var importedRoutes = new List<KeyValuePair<string, List<Waypoint>>>(); // Key = Route Name, Value = list of waypoints
 
             List<Route> result = null;
             using (var dao = new NavisDAO())
@@ -151,7 +152,7 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
                     string name = nameElement != null ? nameElement.Value : "";         // Empty string is a valid route name
 
                     var waypoints = new List<Waypoint>();
-                    importedRoutes.Add(name, waypoints);
+                    importedRoutes.Add(new KeyValuePair<string, List<Waypoint>>(name, waypoints));
                     IEnumerable<XElement> rteptList = rte.Elements(ns + "rtept");
                     foreach (XElement rtept in rteptList)
                     {
@@ -195,7 +196,7 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
                                                              int aSRS,
                                                              RouteImportCallBack routeImportCallBack = null)
         {
-            var importedRoutes = new Dictionary<string, List<Waypoint>>(); // Key = Route Name, Value = list of waypoints
+            var importedRoutes = new List<KeyValuePair<string, List<Waypoint>>>(); // Key = Route Name, Value = list of waypoints
 
             List<Waypoint> currentWaypoints = null;
             List<Route> result = null;
@@ -209,15 +210,16 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
                     while (!sReader.EndOfStream)
                     {
                         // Trim lets indented or trailing-space lines still match. An empty line
-                        // does not match the regex, so it starts a route named "".
+                        // is skipped.
                         var line = sReader.ReadLine().Trim();
+                        if (line.Length == 0) continue;
                         var match = regex.Match(line);
-                        // Any line that is not a waypoint starts a new route under that name. A
-                        // repeated name, such as two blank lines, makes Add throw.
+                        // Any other line that is not a waypoint starts a new route under that
+                        // name. A repeated name starts a second route.
                         if (!match.Success)
                         {
                             currentWaypoints = new List<Waypoint>();
-                            importedRoutes.Add(line, currentWaypoints);
+                            importedRoutes.Add(new KeyValuePair<string, List<Waypoint>>(line, currentWaypoints));
                         }
                         else
                         {
@@ -276,8 +278,8 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
                 waypoints.ForEach(wpt => sw.WriteLine(string.Format(GPX_FILE_WPT_SIMPLE_TEMPLATE,
                                                            wpt.Y.ToString(CultureInfo.InvariantCulture),
                                                            wpt.X.ToString(CultureInfo.InvariantCulture),
-                                                           wpt.Name,
-                                                           wpt.Description,
+                                                           SecurityElement.Escape(wpt.Name),
+                                                           SecurityElement.Escape(wpt.Description),
                                                            wpt.CreateTime.HasValue
                                                                ? string.Format("<time>{0}</time>\n",
                                                                                XmlConvert.ToString(
@@ -302,7 +304,8 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
                                                 bool append = false)
         {
             // With append true, a second call adds another header line and its block after the
-            // existing content. The reader in ImportWaypointsFromTxt rejects such header lines.
+            // existing content. The reader in ImportWaypointsFromTxt skips only the first line's
+            // header and rejects such later header lines.
             using (StreamWriter sw = new StreamWriter(fileName, append, Encoding.ASCII))
             {
                 sw.WriteLine(headerText);
@@ -365,12 +368,16 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
             using (StreamReader sReader = new StreamReader(fileName, Encoding.ASCII))
             {
                 var regex = new Regex(@"^(?<longitude>[^,]*),(?<latitude>[^,]*),""(?<name>[^""]*)""$");
+                var lineNumber = 0;
                 while (!sReader.EndOfStream)
                 {
                     var line = sReader.ReadLine().Trim();
                     var match = regex.Match(line);
-                    // Every line must be a record. A header line or a blank line, including a
-                    // trailing blank line, aborts the import before anything is saved.
+                    // A first line that is not a record is the header line that
+                    // ExportWaypointsToTxt writes, and is skipped.
+                    if (++lineNumber == 1 && !match.Success) continue;
+                    // Every other line must be a record. A blank line, including a trailing
+                    // blank line, aborts the import before anything is saved.
                     if (!match.Success)
                     {
                         throw new FileFormatException(string.Format("Invalid record format: '{0}'", line));
