@@ -41,14 +41,7 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
         {
             // The parameterless Dispose, including through a using block, always saves pending
             // changes. Call Dispose(false) to discard them.
-            try
-            {
-                Context.SaveChanges();      // always save if not specified
-            }
-            finally
-            {
-                Context.Dispose();
-            }
+            Dispose(true);      // always save if not specified
         }
 
         public int SaveChanges()
