@@ -345,7 +345,7 @@ namespace WELNEVEL.NAVIS.NavisDb
         /// <returns></returns>
         private String GetCustomName()
         {
-            return string.IsNullOrEmpty(RouteNameValue) ? TH.Localise("c_route") + " " + RouteId : RouteNameValue;
+            return string.IsNullOrEmpty(RouteNameValue) ? TH.Localise(TH.C_ROUTE) + " " + RouteId : RouteNameValue;
         }
 
         /// <summary>

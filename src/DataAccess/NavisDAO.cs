@@ -396,7 +396,7 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
         {
             var newRoute = new Route
                 {
-                    Name = (route.Name) + " " + ATranslator<TH>.Localise("c_duplicate_route_copy"),
+                    Name = route.Name + " " + ATranslator<TH>.Localise(TH.C_DUPLICATE_ROUTE_COPY),
                     CreateTime = DateTime.Now,
                     Length = route.Length
                 };

@@ -91,17 +91,17 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
           if (doBackup)
           {
             UnzipBackupFile(autoBackup, targetDirectory);
-            MessageBox.Show(WELNEVEL.SystemEx.Localization.ATranslator<TH>.Localise("M_NOT_COMPTIBLE_MODEL_RESTORE"));
+            MessageBox.Show(WELNEVEL.SystemEx.Localization.ATranslator<TH>.Localise(TH.M_NOT_COMPTIBLE_MODEL_RESTORE));
           }
           else
           {
-            MessageBox.Show(WELNEVEL.SystemEx.Localization.ATranslator<TH>.Localise("M_NOT_COMPTIBLE_MODEL"));
+            MessageBox.Show(WELNEVEL.SystemEx.Localization.ATranslator<TH>.Localise(TH.M_NOT_COMPTIBLE_MODEL));
           }
         }
       }
       else
       {
-        MessageBox.Show(WELNEVEL.SystemEx.Localization.ATranslator<TH>.Localise("M_ZIP_DOES_NOT_CONTAIN_DB"));
+        MessageBox.Show(WELNEVEL.SystemEx.Localization.ATranslator<TH>.Localise(TH.M_ZIP_DOES_NOT_CONTAIN_DB));
       }
     }
 
