@@ -109,7 +109,7 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
     {
       bool res = false;
       ReadOptions options = new ReadOptions();
-      using (var zip = (Ionic.Zip.ZipFile.Read(filename, options)))
+      using (var zip = Ionic.Zip.ZipFile.Read(filename, options))
       {
         // Zip entry names use forward slashes, and "data" is the folder that CreateBackupFile
         // gives the database directory. The match is exact and case-sensitive.
@@ -139,7 +139,7 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
       }
 
       ReadOptions options = new ReadOptions();
-      using (var zip = (Ionic.Zip.ZipFile.Read(filename, options)))
+      using (var zip = Ionic.Zip.ZipFile.Read(filename, options))
       {
         foreach (ZipEntry e in zip)
         {
