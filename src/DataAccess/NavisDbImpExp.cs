@@ -54,8 +54,8 @@ namespace WELNEVEL.NAVIS.NavisDb.DataAccess
             {
                 sw.WriteLine(string.Format(GPX_FILE_HEADER_TEMPLATE, Encoding.UTF8.WebName));
                 // The route description is always written empty and src is always "Navis". Points
-                // come from route.Waypoints in the order that collection yields them, not sorted
-                // by IndexInRoute as in the TXT export.
+                // come from route.Waypoints, which orders them by IndexInRoute as the TXT export
+                // does.
                 routes.ForEach(route =>
                 {
                     sw.WriteLine(string.Format(GPX_RTE_HEADER_TEMPLATE,
